@@ -1,0 +1,19 @@
+using System;
+using ElveTec.Utility;
+using System.IO.Ports;
+
+namespace ElveTec.Hardware
+{
+    /// <summary>
+    /// Carries one block of raw bytes. Receivers share this array with the sender.
+    /// </summary>
+    public class MediaStarHardwareDataArgs : EventArgs
+    {
+        public readonly byte[] Data;
+
+        public MediaStarHardwareDataArgs (byte[] Data)
+        {
+            this.Data = Data;
+        }
+    }
+}
