@@ -1,0 +1,153 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using ElveTec.WinForm;
+using ElveTec.WinForm.Picker;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ElveTec.Tests
+{
+	public class WinFormTests : IDisposable
+	{
+		readonly Form _Form = new Form() { ClientSize = new Size(400, 300) };
+
+		public void Dispose()
+		{
+			_Form.Dispose();
+		}
+
+		[Fact]
+		public void ButtonToTabMapperSelectsTheClickedButtonsPageAndStylesTheOthers()
+		{
+			TabControl Tabs = new TabControl();
+			TabPage First = new TabPage("1"), Second = new TabPage("2");
+			Tabs.TabPages.AddRange(new[] { First, Second });
+			Button A = new Button(), B = new Button();
+			_Form.Controls.AddRange(new Control[] { Tabs, A, B });
+			_Form.Show();
+
+			ButtonToTabMapper Mapper = new ButtonToTabMapper(Tabs);
+			Mapper.Add(A, First);
+			Mapper.Add(B, Second);
+			Assert.Same(First, Tabs.SelectedTab);
+			Assert.Equal(FlatStyle.Flat, A.FlatStyle);
+
+			B.PerformClick();
+			Assert.Same(Second, Tabs.SelectedTab);
+			Assert.Equal(FlatStyle.Flat, B.FlatStyle);
+			Assert.Equal(Mapper.BackColorSelected, B.BackColor);
+			Assert.Equal(FlatStyle.Standard, A.FlatStyle);
+			Assert.Equal(Mapper.BackColorUnSelected, A.BackColor);
+			Assert.NotNull(Tabs.Region);
+		}
+
+		[Fact]
+		public void CollapseAndExpandRestoreChildrenAndTheOrganizerRestacksTheControlBelow()
+		{
+			CollapsableGroupBox Box = new CollapsableGroupBox() { Location = new Point(10, 10), Size = new Size(200, 100) };
+			Label Shown = new Label(), Hidden = new Label() { Visible = false };
+			Box.Controls.AddRange(new Control[] { Shown, Hidden });
+			Panel Below = new Panel() { Location = new Point(10, 200), Height = 40 };
+			_Form.Controls.AddRange(new Control[] { Box, Below });
+			_Form.Show();
+			CollapsableOrganizer Organizer = new CollapsableOrganizer(_Form);
+			Organizer.Add(Box, Below);
+			Organizer.SetBottom(Below);
+			Organizer.Organize();
+			Assert.Equal(Box.Bottom + Box.Margin.Bottom + Below.Margin.Top, Below.Top);
+
+			int Events = 0;
+			Box.Collapsed += (s, e) => Events++;
+			Box.IsCollapsed = true;
+			Assert.Equal(20, Box.Height);
+			Assert.False(Shown.Visible);
+			Assert.Equal(Box.Bottom + Box.Margin.Bottom + Below.Margin.Top, Below.Top);
+			Assert.Equal(100, Box.FullHeight);
+
+			Box.IsCollapsed = false;
+			Assert.Equal(100, Box.Height);
+			Assert.True(Shown.Visible);
+			Assert.False(Hidden.Visible);
+			Assert.Equal(Box.Bottom + Box.Margin.Bottom + Below.Margin.Top, Below.Top);
+			Assert.Equal(1, Events);
+		}
+
+		static string Description(PickerBase Picker)
+		{
+			return Picker.Controls.OfType<Label>().First().Text;
+		}
+
+		[Fact]
+		public void PickersDescribeTheirValue()
+		{
+			ColorPicker Color = new ColorPicker() { Value = System.Drawing.Color.Red };
+			Assert.Equal("Red", Description(Color));
+			Color.Value = System.Drawing.Color.FromArgb(128, 1, 2, 3);
+			Assert.Equal("R:1, G:2, B:3", Description(Color));
+
+			FontPicker Font = new FontPicker() { Value = new Font(FontFamily.GenericSansSerif, 12f) };
+			Assert.Equal(string.Format("{0}, 12pt", Font.Value.Name), Description(Font));
+			Font.Value = new Font(FontFamily.GenericSansSerif, 10f, FontStyle.Bold | FontStyle.Italic);
+			Assert.Equal(string.Format("{0}, 10pt, Bold, Italic", Font.Value.Name), Description(Font));
+		}
+
+		[Fact]
+		public void ResizeObjectScalesChildrenAndFontsFromTheOriginalSize()
+		{
+			Panel Target = new Panel() { Size = new Size(200, 100) };
+			Button Child = new Button() { Location = new Point(10, 20), Size = new Size(50, 30), Font = new Font(FontFamily.GenericSansSerif, 10f) };
+			Target.Controls.Add(Child);
+			new ResizeObject(Target);
+
+			Target.Size = new Size(400, 150);
+			Assert.Equal(new Point(20, 30), Child.Location);
+			Assert.Equal(new Size(100, 45), Child.Size);
+			Assert.Equal(15f, Child.Font.Size, 2);
+
+			Target.Size = new Size(200, 100);
+			Assert.Equal(new Size(50, 30), Child.Size);
+			Assert.Equal(10f, Child.Font.Size, 2);
+		}
+
+		[Fact]
+		public void SplashScreenSizesToItsImageAndScaleOrToABarAlone()
+		{
+			using(SplashScreen Splash = new SplashScreen(new Bitmap(400, 200), 1.5f))
+			{
+				PictureBox Picture = Splash.Controls.OfType<PictureBox>().Single();
+				ProgressBar Bar = Splash.Controls.OfType<ProgressBar>().Single();
+				Assert.Equal(new Size(600, 300), Picture.Size);
+				Assert.Equal(600, Bar.Width);
+				Assert.Equal(Picture.Bottom + 5, Bar.Top);
+				Assert.Equal(624, Splash.Width);
+				Assert.Equal(Bar.Bottom + 12, Splash.Height);
+			}
+			using(SplashScreen Splash = new SplashScreen(null, 1f))
+			{
+				PictureBox Picture = Splash.Controls.OfType<PictureBox>().Single();
+				ProgressBar Bar = Splash.Controls.OfType<ProgressBar>().Single();
+				Assert.False(Picture.Visible);
+				Assert.Equal(300, Bar.Width);
+				Assert.Equal(Picture.Bottom + 5, Bar.Top);
+				Assert.Equal(324, Splash.Width);
+			}
+		}
+
+		[Fact]
+		public void ChildFormsAreCenteredAndSentToTheRightmostScreen()
+		{
+			_Form.Bounds = new Rectangle(100, 50, 400, 300);
+			Form Child = new Form() { Size = new Size(200, 100) };
+			ApplicationHelper.CenterChildFormOnParent(_Form, Child);
+			Assert.Equal(FormStartPosition.Manual, Child.StartPosition);
+			Assert.Equal(new Point(200, 150), Child.Location);
+
+			ApplicationHelper.SendToSecondScreen(Child);
+			Rectangle Rightmost = Screen.AllScreens.OrderByDescending(s => s.Bounds.X).First().Bounds;
+			Assert.Equal(Rightmost, Child.Bounds);
+		}
+	}
+}
