@@ -149,5 +149,61 @@ namespace ElveTec.Tests
 			Rectangle Rightmost = Screen.AllScreens.OrderByDescending(s => s.Bounds.X).First().Bounds;
 			Assert.Equal(Rightmost, Child.Bounds);
 		}
+	
+		sealed class RightClickTree : TreeViewEx
+		{
+			public void Send(int Msg, Point At)
+			{
+				Message M = Message.Create(Handle, Msg, IntPtr.Zero, (IntPtr)((At.Y << 16) | At.X));
+				WndProc(ref M);
+			}
+		}
+
+		[Fact]
+		public void TreeViewExRightClickSelectsTheNodeUnderThePointerAndShowsTheMenu()
+		{
+			RightClickTree Tree = new RightClickTree() { Dock = DockStyle.Fill, ContextMenuStrip = new ContextMenuStrip() };
+			Tree.ContextMenuStrip.Items.Add("Item");
+			Tree.Nodes.AddRange(new[] { new TreeNode("One"), new TreeNode("Two") });
+			_Form.Controls.Add(Tree);
+			_Form.Show();
+			bool Opened = false;
+			Tree.ContextMenuStrip.Opened += (s, e) => Opened = true;
+			Rectangle Two = Tree.Nodes[1].Bounds;
+			Point OnTwo = new Point(Two.X + Two.Width / 2, Two.Y + Two.Height / 2);
+
+			Assert.Same(Tree.Nodes[1], Tree.GetNodeAt(OnTwo));
+			Assert.Null(Tree.GetNodeAt(new Point(Two.Right + 100, OnTwo.Y)));
+
+			Tree.Send(0x204, OnTwo);
+			Tree.Send(0x205, OnTwo);
+			Assert.Same(Tree.Nodes[1], Tree.SelectedNode);
+			Assert.True(Opened);
+			Tree.ContextMenuStrip.Close();
+
+			Tree.Send(0x204, new Point(Two.Right + 100, Tree.Height - 5));
+			Assert.Null(Tree.SelectedNode);
+		}
+
+		[Fact]
+		public void StringPathFitsItsRectangleAndControlHelperSetsAndClearsStyles()
+		{
+			using(Bitmap Image = new Bitmap(200, 100))
+			using(Graphics G = Graphics.FromImage(Image))
+			using(System.Drawing.Drawing2D.GraphicsPath Path = DrawingHelper.GetStringPath("Text", new Font(FontFamily.GenericSansSerif, 20f), G, new Rectangle(0, 0, 200, 100)))
+			{
+				RectangleF Bounds = Path.GetBounds();
+				Assert.True(Path.PointCount > 0);
+				Assert.InRange(Bounds.X + Bounds.Width / 2, 90f, 110f);
+				Assert.InRange(Bounds.Y + Bounds.Height / 2, 40f, 60f);
+			}
+
+			Label Ctrl = new Label();
+			System.Reflection.MethodInfo GetStyle = typeof(Control).GetMethod("GetStyle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			ControlHelper.DoubleBuffer(Ctrl);
+			Assert.True((bool)GetStyle.Invoke(Ctrl, new object[] { ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint }));
+			ControlHelper.UnsetStyles(Ctrl, ControlStyles.UserPaint);
+			Assert.False((bool)GetStyle.Invoke(Ctrl, new object[] { ControlStyles.UserPaint }));
+		}
 	}
 }
