@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows.Forms;
 using DMXInterop;
+using ElveTec.Hardware;
 using ElveTec.Serialization;
 using ElveTec.Utility;
 using ElveTec.WinForm;
@@ -26,8 +27,9 @@ namespace Example
 				case "cess": Cess(args[1]); return 0;
 				case "log": Log(args[1], string.Join(" ", args, 2, args.Length - 2)); return 0;
 				case "dmx": Dmx(); return 0;
+				case "hardware": Hardware(); return 0;
 			}
-			Console.WriteLine("Example.exe controls | cess FILE | log FILE MESSAGE... | dmx");
+			Console.WriteLine("Example.exe controls | cess FILE | log FILE MESSAGE... | dmx | hardware");
 			return 1;
 		}
 
@@ -202,5 +204,35 @@ namespace Example
 				}
 			}
 		}
+
+		#region hardware
+		/// <summary>
+		/// Keeps a MediaStar receiver bound, rebinding whenever it drops.
+		/// </summary>
+		sealed class Remote : HardwareObjectManager<MediaStarHardware>
+		{
+			protected override void BindToHardware()
+			{
+				base.BindToHardware();
+				_Hardware.DataReceived += (s, e) => Console.WriteLine("DataReceived: remote {0}, keypad {1}", e.Remote, e.Keypad);
+				_Hardware.RFComplete += (s, e) => Console.WriteLine("RFComplete");
+			}
+
+			protected override void _Hardware_Connected(object sender, EventArgs e)
+			{
+				base._Hardware_Connected(sender, e);
+				_Hardware.ChangeLED(MediaStarHardwareLEDState.Green);
+				_Hardware.SendRF(new byte[] { 0x10, 0x20, 0x30 }, 2);
+			}
+		}
+
+		static void Hardware()
+		{
+			Remote Receiver = new Remote();
+			Receiver.BoundChanged += (s, e) => Console.WriteLine("BoundChanged: {0}{1}", e.Bound, e.Bound ? ", version " + Receiver.Version : string.Empty);
+			Console.WriteLine("Waiting for a MediaStar receiver; Enter quits.");
+			Console.ReadLine();
+		}
+		#endregion
 	}
 }

@@ -7,7 +7,7 @@ namespace ElveTec.Hardware
     /// <summary>
     /// Carries one block of raw bytes. Receivers share this array with the sender.
     /// </summary>
-    public class MediaStarHardwareDataArgs : EventArgs
+    public partial class MediaStarHardwareDataArgs : EventArgs
     {
         public readonly byte[] Data;
 

@@ -4,7 +4,7 @@ namespace ElveTec.Hardware {
 	/// <summary>
 	/// Carries the remote and keypad codes; the decoder sets the one not received to 0.
 	/// </summary>
-	public sealed class MediaStarHardwareDataArgs : EventArgs {
+	public sealed partial class MediaStarHardwareDataArgs : EventArgs {
 		#region Public read-only fields
 
 		public readonly int Remote;
