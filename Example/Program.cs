@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using DMXInterop;
 using ElveTec.Hardware;
+using ElveTec.Library;
 using ElveTec.Serialization;
 using ElveTec.Utility;
 using ElveTec.WinForm;
@@ -28,8 +29,9 @@ namespace Example
 				case "log": Log(args[1], string.Join(" ", args, 2, args.Length - 2)); return 0;
 				case "dmx": Dmx(); return 0;
 				case "hardware": Hardware(); return 0;
+				case "library": Library(args[1]); return 0;
 			}
-			Console.WriteLine("Example.exe controls | cess FILE | log FILE MESSAGE... | dmx | hardware");
+			Console.WriteLine("Example.exe controls | cess FILE | log FILE MESSAGE... | dmx | hardware | library FOLDER");
 			return 1;
 		}
 
@@ -234,5 +236,15 @@ namespace Example
 			Console.ReadLine();
 		}
 		#endregion
+
+		static void Library(string Folder)
+		{
+			LibraryDialog Dialog = new LibraryDialog();
+			Dialog.Library = Folder;
+			Dialog.Filter = "Text (*.txt)|*.txt|All Files (*.*)|*.*";
+			Dialog.Relative = true;
+			Console.WriteLine("ShowOpen: {0} {1}", Dialog.ShowOpen(), Dialog.FileName);
+			Console.WriteLine("ShowSave: {0} {1}", Dialog.ShowSave(), Dialog.FileName);
+		}
 	}
 }
