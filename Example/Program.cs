@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows.Forms;
 using DMXInterop;
+using ElveTec.Download;
 using ElveTec.Hardware;
 using ElveTec.Library;
 using ElveTec.Serialization;
@@ -30,8 +31,10 @@ namespace Example
 				case "dmx": Dmx(); return 0;
 				case "hardware": Hardware(); return 0;
 				case "library": Library(args[1]); return 0;
+				case "manifest": CreateManifest(args[1], args[2], args[3], args.Length > 4 ? args[4] : null); return 0;
+				case "update": new dlgUpdate(args[1], args[2], args.Length > 3 && args[3] == "full").ShowDialog(); return 0;
 			}
-			Console.WriteLine("Example.exe controls | cess FILE | log FILE MESSAGE... | dmx | hardware | library FOLDER");
+			Console.WriteLine("Example.exe controls | cess FILE | log FILE MESSAGE... | dmx | hardware | library FOLDER\n  | manifest INSTALLFOLDER FTPFOLDER OUTFILE [OLDMANIFEST] | update PRODUCT MANIFESTURL [full]");
 			return 1;
 		}
 
@@ -245,6 +248,13 @@ namespace Example
 			Dialog.Relative = true;
 			Console.WriteLine("ShowOpen: {0} {1}", Dialog.ShowOpen(), Dialog.FileName);
 			Console.WriteLine("ShowSave: {0} {1}", Dialog.ShowSave(), Dialog.FileName);
+		}
+
+		static void CreateManifest(string InstallFolder, string RemoteFolder, string OutFile, string OldManifest)
+		{
+			Manifest Old = OldManifest == null ? null : Manifest.FromFile(OldManifest);
+			Manifest.CreateManifest(InstallFolder, RemoteFolder, new System.Net.NetworkCredential("anonymous", "example@localhost"), Old).SaveToFile(OutFile);
+			Console.WriteLine("Saved {0}", OutFile);
 		}
 	}
 }

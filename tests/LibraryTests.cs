@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using ElveTec.Library;
 using Xunit;
+using static ElveTec.Tests.Ui;
 
 namespace ElveTec.Tests
 {
@@ -29,30 +30,6 @@ namespace ElveTec.Tests
 		string At(params string[] Parts)
 		{
 			return Path.Combine(new[] { _Library }.Concat(Parts).ToArray());
-		}
-
-		static T Find<T>(Form Dialog, string Name) where T : Control
-		{
-			return (T)Dialog.Controls.Find(Name, true)[0];
-		}
-
-		/// <summary>
-		/// Runs each step against the open forms from a timer, as a user would act on a shown
-		/// dialog, moving on when a step returns true.
-		/// </summary>
-		static void Drive(params Func<Form, bool>[] Steps)
-		{
-			int Step = 0;
-			Timer Clock = new Timer() { Interval = 200 };
-			Clock.Tick += (s, e) =>
-			{
-				Form Top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-				if(Step < Steps.Length && Top != null && Steps[Step](Top))
-					Step++;
-				if(Step == Steps.Length)
-					Clock.Stop();
-			};
-			Clock.Start();
 		}
 
 		LibraryDialog NewDialog()
@@ -153,17 +130,6 @@ namespace ElveTec.Tests
 			Shell32.Delete(At("one.cfg"));
 			Assert.False(Directory.Exists(At("Rooms")));
 			Assert.False(File.Exists(At("one.cfg")));
-		}
-
-		static bool Until(Func<bool> Condition)
-		{
-			for(DateTime End = DateTime.Now.AddSeconds(5); DateTime.Now < End; System.Threading.Thread.Sleep(20))
-			{
-				Application.DoEvents();
-				if(Condition())
-					return true;
-			}
-			return false;
 		}
 
 		sealed class DropBrowser : TreeViewBrowser
