@@ -107,15 +107,16 @@ namespace ElveTec.Tests
 
 		static void UpdateUntilDone(string ManifestUrl, bool FullCheck)
 		{
+			dlgUpdate Dialog = new dlgUpdate("Demo", ManifestUrl, FullCheck);
 			Drive(Form =>
 			{
-				Button Close = Find<Button>(Form, "cmdCancel");
+				Button Close = Find<Button>(Dialog, "cmdCancel");
 				if(Close.Text != "Close")
 					return false;
 				Close.PerformClick();
 				return true;
 			});
-			new dlgUpdate("Demo", ManifestUrl, FullCheck).ShowDialog();
+			Dialog.ShowDialog();
 		}
 
 		[Fact]

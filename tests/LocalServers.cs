@@ -31,7 +31,7 @@ namespace ElveTec.Tests
 			Process Server = Process.Start(Info);
 			Server.BeginErrorReadLine();
 			Server.BeginOutputReadLine();
-			for(int Try = 0; Try < 100; Try++, Thread.Sleep(100))
+			for(int Try = 0; Try < 100 && !Server.HasExited; Try++, Thread.Sleep(100))
 			{
 				try
 				{
@@ -40,7 +40,7 @@ namespace ElveTec.Tests
 				}
 				catch(SocketException) { }
 			}
-			throw new InvalidOperationException("server did not start: " + Arguments);
+			throw new InvalidOperationException("server did not start (is the port in use?): " + Arguments);
 		}
 
 		public string Write(string Name, string Content)

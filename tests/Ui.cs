@@ -25,8 +25,17 @@ namespace ElveTec.Tests
 			Clock.Tick += (s, e) =>
 			{
 				Form Top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-				if(Step < Steps.Length && Top != null && Steps[Step](Top))
-					Step++;
+				try
+				{
+					if(Step < Steps.Length && Top != null && Steps[Step](Top))
+						Step++;
+				}
+				catch
+				{
+					// a failed step closes the dialog, so the test goes on to fail
+					Step = Steps.Length;
+					Top.Close();
+				}
 				if(Step == Steps.Length)
 					Clock.Stop();
 			};

@@ -264,7 +264,9 @@ namespace ElveTec.Download {
 		}
 
 		private void UpdateCurrentProgress(string Text, float Percent) {
-			BeginInvoke((Action<string,float>)UpdateCurrentProgressInvoked, Text, Percent);
+			// Once Cancel has closed the dialog its handle is gone, and the threads still report.
+			if(IsHandleCreated)
+				BeginInvoke((Action<string,float>)UpdateCurrentProgressInvoked, Text, Percent);
 		}
 
 		private void UpdateCurrentProgressInvoked(string Text, float Percent) {
@@ -273,7 +275,9 @@ namespace ElveTec.Download {
 		}
 
 		private void UpdateTotalProgress(string Text, float Percent) {
-			BeginInvoke((Action<string,float>)UpdateTotalProgressInvoked, Text, Percent);
+			// Once Cancel has closed the dialog its handle is gone, and the threads still report.
+			if(IsHandleCreated)
+				BeginInvoke((Action<string,float>)UpdateTotalProgressInvoked, Text, Percent);
 		}
 
 		private void UpdateTotalProgressInvoked(string Text, float Percent) {
