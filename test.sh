@@ -5,4 +5,6 @@ cd "$(dirname "$0")"
 bash stubs/build.sh
 export MONO_IOMAP=all
 export LD_PRELOAD="$PWD/stubs/serial/libptyshim.so"
+export LD_LIBRARY_PATH="$PWD/stubs/windows${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+export PATH="$PWD/stubs/windows:$PATH"
 xvfb-run -a dotnet test "$@"

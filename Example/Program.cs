@@ -41,6 +41,7 @@ namespace Example
 		#region controls
 		static void Controls()
 		{
+			ApplicationHelper.CreateConsole();
 			Form Main = new Form() { Text = "ElveTec controls", ClientSize = new Size(560, 400) };
 
 			TabControl Tabs = new TabControl() { Location = new Point(120, 12), Size = new Size(428, 150) };
