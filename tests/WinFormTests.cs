@@ -3,8 +3,10 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ElveTec.WinForm;
+using ElveTec.Utility;
 using ElveTec.WinForm.Picker;
 using Xunit;
+using static ElveTec.Tests.Ui;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -204,6 +206,54 @@ namespace ElveTec.Tests
 			Assert.True((bool)GetStyle.Invoke(Ctrl, new object[] { ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint }));
 			ControlHelper.UnsetStyles(Ctrl, ControlStyles.UserPaint);
 			Assert.False((bool)GetStyle.Invoke(Ctrl, new object[] { ControlStyles.UserPaint }));
+		}
+
+		[Fact]
+		public void RunSingleInstanceShowsTheSplashAndLogsAndReportsAnUnhandledError()
+		{
+			bool SplashShown = false, Thrown = false;
+			_Form.Paint += (s, e) =>
+			{
+				if(!Thrown)
+				{
+					Thrown = true;
+					throw new InvalidOperationException("broken handler");
+				}
+			};
+			_Form.Load += (s, e) =>
+			{
+				ApplicationHelper.StartSplashScreen(_Form, new Bitmap(120, 60), 2f);
+				SplashShown = Application.OpenForms.OfType<SplashScreen>().Any(f => f.Visible);
+				ApplicationHelper.FinishSplashScreen();
+
+			};
+			Form Report = null;
+			Timer User = new Timer() { Interval = 200 };
+			User.Tick += (s, e) =>
+			{
+				// the user closes the error report, which neither aborts nor quits, then the form
+				Form Top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+				if(Report == null && Top != null && Top != _Form && !(Top is SplashScreen))
+				{
+					Report = Top;
+					Top.Close();
+				}
+				else if(Report != null)
+				{
+					User.Stop();
+					_Form.Close();
+				}
+			};
+			User.Start();
+
+			ApplicationHelper.RunSingleInstance(_Form);
+
+			Assert.True(SplashShown);
+			Assert.True(Until(() => !Application.OpenForms.OfType<SplashScreen>().Any()));
+			Assert.Equal("Error", Report.Text);
+			string Log = System.IO.File.ReadAllText(Logger.LogFile);
+			Assert.Contains("Exception in Application.Run:", Log);
+			Assert.Contains("broken handler", Log);
 		}
 	}
 }
