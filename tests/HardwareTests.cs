@@ -15,33 +15,50 @@ namespace ElveTec.Tests
 			Assert.True(Connected.WaitOne(10000), "not bound");
 		}
 
+		/// <summary>
+		/// Binds a MediaStar on the device and records what it raises.
+		/// </summary>
+		static BlockingCollection<string> BindMediaStar(SerialDevice Device, MediaStarHardware Hardware)
+		{
+			SerialDevice.List(Device.Entry(0x6001, "MediaStar"));
+			BlockingCollection<string> Events = new BlockingCollection<string>();
+			Hardware.DataReceived += (s, e) => Events.Add(string.Format("data {0} {1}", e.Remote, e.Keypad));
+			Hardware.RFComplete += (s, e) => Events.Add("rf");
+			Hardware.Disposing += (s, e) => Events.Add("disposing");
+			Hardware.Bind();
+			WaitBound(Hardware);
+			return Events;
+		}
+
+		static void Expect(BlockingCollection<string> Events, params string[] Expected)
+		{
+			string Event;
+			foreach(string One in Expected)
+			{
+				Assert.True(Events.TryTake(out Event, 5000));
+				Assert.Equal(One, Event);
+			}
+		}
+
 		[Fact]
 		public void MediaStarBindsOverVcpDecodesVersion11AndSendsLedAndRf()
 		{
 			using(SerialDevice Device = new SerialDevice("MediaStar", "CES|MediaStar|1.1"))
 			using(MediaStarHardware Hardware = new MediaStarHardware())
 			{
-				SerialDevice.List(Device.Entry(0x6001, "MediaStar"));
-				BlockingCollection<string> Events = new BlockingCollection<string>();
-				Hardware.DataReceived += (s, e) => Events.Add(string.Format("data {0} {1}", e.Remote, e.Keypad));
-				Hardware.RFComplete += (s, e) => Events.Add("rf");
-				Hardware.Bind();
-				WaitBound(Hardware);
+				BlockingCollection<string> Events = BindMediaStar(Device, Hardware);
 				Assert.Equal(1.1, Hardware.Version);
 
 				Device.Send(201, 150, 5, 0, 255, 233);
-				string Event;
-				foreach(string Expected in new[] { "data 1 0", "data 0 5", "rf", "data 33 0" })
-				{
-					Assert.True(Events.TryTake(out Event, 5000));
-					Assert.Equal(Expected, Event);
-				}
+				Expect(Events, "data 1 0", "data 0 5", "rf", "data 33 0");
 
 				Hardware.ChangeLED(MediaStarHardwareLEDState.Red);
 				Assert.Equal("received: 2", Device.Next());
 				Hardware.SendRF(new byte[] { 7, 8 }, 3);
 				Assert.Equal("received: 32 3 2 7 8", Device.Next());
 				Assert.Empty(Events);
+				Hardware.Dispose();
+				Expect(Events, "disposing");
 			}
 		}
 
@@ -51,22 +68,11 @@ namespace ElveTec.Tests
 			using(SerialDevice Device = new SerialDevice("MediaStar", "CES|MediaStar|1.0"))
 			using(MediaStarHardware Hardware = new MediaStarHardware())
 			{
-				SerialDevice.List(Device.Entry(0x6001, "MediaStar"));
-				BlockingCollection<string> Events = new BlockingCollection<string>();
-				Hardware.DataReceived += (s, e) => Events.Add(string.Format("data {0} {1}", e.Remote, e.Keypad));
-				Hardware.RFComplete += (s, e) => Events.Add("rf");
-				Hardware.Disposing += (s, e) => Events.Add("disposing");
-				Hardware.Bind();
-				WaitBound(Hardware);
+				BlockingCollection<string> Events = BindMediaStar(Device, Hardware);
 				Assert.Equal(1.0, Hardware.Version);
 
 				Device.Send(3, 4, 10, 0, 0, 20, 1, 2, 99);
-				string Event;
-				foreach(string Expected in new[] { "data 3 4", "rf", "disposing" })
-				{
-					Assert.True(Events.TryTake(out Event, 5000));
-					Assert.Equal(Expected, Event);
-				}
+				Expect(Events, "data 3 4", "rf", "disposing");
 				Assert.False(Hardware.Bound);
 			}
 		}

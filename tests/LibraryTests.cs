@@ -140,6 +140,13 @@ namespace ElveTec.Tests
 				OnDragDrop(new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { Source }), 1, At.X, At.Y, Effect, Effect));
 			}
 
+			public void Rename(TreeNode Node, string Label)
+			{
+				Menu("menuRename", Node);
+				Controls.OfType<TextBox>().Single().Text = Label;
+				Node.EndEdit(false);
+			}
+
 			public TreeNode Node(string Text)
 			{
 				return Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == Text);
@@ -220,10 +227,16 @@ namespace ElveTec.Tests
 				Assert.Equal("a", File.ReadAllText(At("Scenes", "readme.txt")));
 				Assert.Equal(new[] { "replaced " + Path.Combine("Scenes", "readme.txt"), "moved readme.txt > " + Path.Combine("Scenes", "readme.txt") }, Reports);
 
-				Reports.Clear();
-				Browser.Menu("menuDelete", Browser.Node("notes.cfg"));
+				// a renamed file keeps its extension (Mono's watcher tells a rename as a delete and
+				// a create, so the reporter has no rename to match here)
+				Browser.Rename(Browser.Node("notes.cfg"), "settings.txt");
+				Assert.True(File.Exists(At("settings.cfg")));
 				Assert.False(File.Exists(At("notes.cfg")));
-				Assert.Equal(new[] { "deleted notes.cfg" }, Reports);
+
+				Reports.Clear();
+				Browser.Menu("menuDelete", Browser.Node("readme - Copy.txt"));
+				Assert.False(File.Exists(At("readme - Copy.txt")));
+				Assert.Equal(new[] { "deleted readme - Copy.txt" }, Reports);
 			}
 		}
 	}
