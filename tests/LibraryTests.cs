@@ -40,19 +40,25 @@ namespace ElveTec.Tests
 		[Fact]
 		public void ShowOpenGivesTheChosenFileRelativeToTheLibrary()
 		{
+			Directory.CreateDirectory(At("Scenes", "Sub"));
+			File.WriteAllText(At("Scenes", "Sub", "deep.txt"), "d");
+			File.WriteAllText(At("Scenes", "Sub", "party.txt"), "e");
 			LibraryDialog Dialog = NewDialog();
 			Drive(Form =>
 			{
-				Assert.True(Find<TreeViewBrowser>(Form, "browseFolder").SelectItem(At("Scenes")));
-				Assert.True(Find<TreeViewBrowser>(Form, "browseFiles").SelectItem(At("Scenes", "evening.txt")));
+				Assert.True(Find<TreeViewBrowser>(Form, "browseFolder").SelectItem(At("Scenes", "Sub")));
+				Assert.True(Find<TreeViewBrowser>(Form, "browseFiles").SelectItem(At("Scenes", "Sub", "deep.txt")));
 				((Button)Form.AcceptButton).PerformClick();
 				return true;
 			});
 			Assert.Equal(DialogResult.OK, Dialog.ShowOpen());
-			Assert.Equal(Path.Combine("Scenes", "evening.txt"), Dialog.FileName);
+			Assert.Equal(Path.Combine("Scenes", "Sub", "deep.txt"), Dialog.FileName);
 
-			Drive(Form => { Find<Button>(Form, "cmdCancel").PerformClick(); return true; });
-			Assert.Equal(DialogResult.Cancel, NewDialog().ShowOpen());
+			// the same dialog again: its reloaded trees name no file, and Cancel gives Cancel
+			string Name = null;
+			Drive(Form => { Name = Find<TextBox>(Form, "txtFileName").Text; Find<Button>(Form, "cmdCancel").PerformClick(); return true; });
+			Assert.Equal(DialogResult.Cancel, Dialog.ShowSave());
+			Assert.Equal(string.Empty, Name);
 		}
 
 		[Fact]
@@ -104,6 +110,12 @@ namespace ElveTec.Tests
 		public void Shell32MovesCopiesRenamesAndDeletes()
 		{
 			string Readme = At("readme.txt"), Scenes = At("Scenes"), Sounds = At("Sounds");
+
+			// nothing is moved onto itself or copied into itself
+			Assert.Null(Shell32.Move(new[] { Readme }, _Library, false));
+			Shell32.Copy(new[] { Scenes }, Scenes, false);
+			Assert.Equal("a", File.ReadAllText(Readme));
+			Assert.False(Directory.Exists(At("Scenes", "Scenes")));
 
 			Assert.Empty(Shell32.Copy(new[] { Readme, Scenes }, Sounds, true));
 			Assert.True(File.Exists(At("Sounds", "readme.txt")));

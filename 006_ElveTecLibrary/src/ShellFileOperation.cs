@@ -96,6 +96,10 @@ namespace ElveTec.Library
                             target = free;
                         }
 
+                        // As the shell does, nothing is moved onto itself or copied into itself.
+                        if ((target + Path.DirectorySeparatorChar).StartsWith(source + Path.DirectorySeparatorChar))
+                            continue;
+
                         Transfer(source, target, Operation == FileOperations.FO_MOVE);
                         break;
                 }

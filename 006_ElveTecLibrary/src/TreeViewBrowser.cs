@@ -339,6 +339,8 @@ namespace ElveTec.Library
 		#region Loading and Reseting
 		public void Reload()
 		{
+			// With no selection, clearing raises no AfterSelect for a removed node (Mono does).
+			SelectedNode = null;
 			Nodes.Clear();
 
 			// Loading is deferred until the control is shown and parented; OnVisibleChanged
@@ -664,9 +666,8 @@ namespace ElveTec.Library
 		private TreeNode FindNode(string Path)
 		{
 			string relPath = RelativeFromAbsolute(Path);
-			// Relative paths are split on backslash only, matching the separator Windows uses for
-			// node full paths.
-			string[] pathParts = relPath.Split('\\');
+			// Relative paths are split on backslash and on this system's directory separator.
+			string[] pathParts = relPath.Split('\\', System.IO.Path.DirectorySeparatorChar);
 
 			TreeNodeCollection rootCollection = (_LibraryNode != null ? _LibraryNode.Nodes : Nodes);
 
@@ -970,12 +971,14 @@ namespace ElveTec.Library
 			if (e.Data.GetDataPresent(DataFormats.FileDrop, false))
 			{
 				// KeyState bit 2 is the right mouse button and bit 1 the left; a right drag offers
-				// both effects and ends in the move or copy menu.
-				if ((e.KeyState & 2) == 2)
+				// both effects and ends in the move or copy menu. Where KeyState carries no button
+				// (Mono), the buttons come from Control.MouseButtons (Left >> 20 is 1, Right 2).
+				int keyState = (e.KeyState & 3) != 0 ? e.KeyState : (int)Control.MouseButtons >> 20;
+				if ((keyState & 2) == 2)
 				{
 					e.Effect = DragDropEffects.Move | DragDropEffects.Copy;
 				}
-				else if ((e.KeyState & 1) == 1)
+				else if ((keyState & 1) == 1)
 				{
 					e.Effect = DragDropEffects.Move;
 				}

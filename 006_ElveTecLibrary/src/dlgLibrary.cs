@@ -288,12 +288,14 @@ namespace ElveTec.Library {
             // Select button.
             _Mode = Mode.Open;
             _FileName = FileName;
+            DialogResult = DialogResult.Cancel;
             return ShowDialog();
         }
 
         public DialogResult ShowSave(string FileName) {
             _Mode = Mode.Save;
             _FileName = FileName;
+            DialogResult = DialogResult.Cancel;
             return ShowDialog();
         }
 
