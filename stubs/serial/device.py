@@ -20,6 +20,7 @@ import tty
 port, reply = sys.argv[1], sys.argv[2]
 fd = os.open(port, os.O_RDWR | os.O_NOCTTY)
 tty.setraw(fd, termios.TCSANOW)
+termios.tcflush(fd, termios.TCIFLUSH)  # a probe written before the device was plugged in gets no answer
 print("ready", flush=True)
 
 while True:
