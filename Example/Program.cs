@@ -51,9 +51,13 @@ namespace Example
 			Button PickersButton = new Button() { Text = "Pickers", Location = new Point(12, 12), Size = new Size(100, 30) };
 			Button TreeButton = new Button() { Text = "Tree", Location = new Point(12, 48), Size = new Size(100, 30) };
 			Main.Controls.AddRange(new Control[] { Tabs, PickersButton, TreeButton });
-			ButtonToTabMapper Mapper = new ButtonToTabMapper(Tabs);
-			Mapper.Add(PickersButton, Pickers);
-			Mapper.Add(TreeButton, Tree);
+			Main.Shown += (s, e) =>
+			{
+				// the mapper hides the tab headers by the first page's bounds, which Mono sets only once the form is shown
+				ButtonToTabMapper Mapper = new ButtonToTabMapper(Tabs);
+				Mapper.Add(PickersButton, Pickers);
+				Mapper.Add(TreeButton, Tree);
+			};
 
 			ColorPicker Color = new ColorPicker() { Location = new Point(12, 12), Size = new Size(250, 24), Value = System.Drawing.Color.SteelBlue };
 			FontPicker Font = new FontPicker() { Location = new Point(12, 48), Size = new Size(250, 24) };
