@@ -154,9 +154,9 @@ namespace ElveTec.Tests
 	
 		sealed class RightClickTree : TreeViewEx
 		{
-			public void Send(int Msg, Point At)
+			public void Send(int Msg, Point At, int Buttons = 0)
 			{
-				Message M = Message.Create(Handle, Msg, IntPtr.Zero, (IntPtr)((At.Y << 16) | At.X));
+				Message M = Message.Create(Handle, Msg, (IntPtr)Buttons, (IntPtr)((At.Y << 16) | At.X));
 				WndProc(ref M);
 			}
 		}
@@ -182,6 +182,13 @@ namespace ElveTec.Tests
 			Assert.Same(Tree.Nodes[1], Tree.SelectedNode);
 			Assert.True(Opened);
 			Tree.ContextMenuStrip.Close();
+
+			// A move still marked with the right button but dispatched after its release starts no drag.
+			bool Dragged = false;
+			Tree.ItemDrag += (s, e) => Dragged = true;
+			Tree.Send(0x204, OnTwo);
+			Tree.Send(0x200, new Point(OnTwo.X, OnTwo.Y + 20), 2);
+			Assert.False(Dragged);
 
 			Tree.Send(0x204, new Point(Two.Right + 100, Tree.Height - 5));
 			Assert.Null(Tree.SelectedNode);

@@ -61,8 +61,9 @@ namespace ElveTec.WinForm {
         protected override void OnMouseMove(MouseEventArgs e) {
             base.OnMouseMove(e);
             // A right-button drag starts only once the pointer leaves the system drag box around
-            // the press point.
-            if (e.Button == MouseButtons.Right && SelectedNode != null) {
+            // the press point, and only while the right button is still down (a queued move can
+            // arrive after the release).
+            if (e.Button == MouseButtons.Right && Control.MouseButtons == MouseButtons.Right && SelectedNode != null) {
                 int Xdiff = Math.Abs(e.X - _MouseDown.X);
                 int Ydiff = Math.Abs(e.Y - _MouseDown.Y);
                 if ((Xdiff > SystemInformation.DragSize.Width) ||
