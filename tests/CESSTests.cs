@@ -49,6 +49,13 @@ namespace ElveTec.Tests
 			[CESSName("Values")] public int[] Values = new int[0];
 		}
 
+		[CESSBaseName("Extras")]
+		public class Extras : CESSBase
+		{
+			[CESSName("Count")] public int? Count;
+			[CESSName("Tags")] public Dictionary<string, string> Tags;
+		}
+
 		readonly string _File = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
 
 		public void Dispose()
@@ -96,6 +103,18 @@ namespace ElveTec.Tests
 			Assert.Equal(new[] { "a.cfg", "b.cfg" }, Loaded.Recent);
 			Assert.Equal("mine", Loaded.NotSaved);
 			Assert.Equal(new[] { "House,Recent 1/2", "House,Recent 2/2" }, Loaded.Progress);
+		}
+
+		[Fact]
+		public void NullableValuesLoadAndNullDictionaryValuesSave()
+		{
+			new Extras() { Count = 5 }.Save(_File);
+			Extras Loaded = new Extras();
+			Loaded.Load(_File);
+			Assert.Equal(5, Loaded.Count);
+
+			new Extras() { Tags = new Dictionary<string, string>() { { "a", null } } }.Save(_File);
+			Assert.Contains("<Value>__NULL__</Value>", File.ReadAllText(_File));
 		}
 
 		[Fact]

@@ -428,6 +428,11 @@ namespace ElveTec.Serialization
             {
                 return Enum.Parse(FieldType, ParentNode.InnerText);
             }
+            else if (Nullable.GetUnderlyingType(FieldType) != null)
+            {
+                // A nullable value is read as its underlying type, or null from the marker.
+                return ParentNode.InnerText == NullValue ? null : DeserializeField(BaseInstance, ParentNode, Field, Nullable.GetUnderlyingType(FieldType));
+            }
             else if (FieldType.IsGenericType)
             {
                 return DeserializeGeneric(BaseInstance, ParentNode, Field, FieldType);
@@ -605,11 +610,11 @@ namespace ElveTec.Serialization
         }
 
         /// <summary>
-        /// Uses the runtime type; a null instance throws here.
+        /// Uses the runtime type; a null instance is not, so it is written as the null marker.
         /// </summary>
         private static bool IsSerializable(object Instance)
         {
-            return IsSerializable(Instance.GetType());
+            return Instance != null && IsSerializable(Instance.GetType());
         }
 
         private static bool IsSerializable(Type T)
