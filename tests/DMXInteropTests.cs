@@ -66,6 +66,20 @@ namespace ElveTec.Tests
 		}
 
 		[Fact]
+		public void TwoRequestsInQuickSuccessionAreEachSentOnce()
+		{
+			CountdownEvent Answered = new CountdownEvent(2);
+			_Listener.ActivateMacro += m => { lock(_Heard) _Heard.Add("on " + m); };
+			_Client.Response += (s, e) => Answered.Signal();
+
+			_Client.ActivateMacro(1);
+			_Client.ActivateMacro(2);
+			Assert.True(Answered.Wait(5000), "no response");
+			_Heard.Sort();
+			Assert.Equal(new[] { "on 1", "on 2" }, _Heard);
+		}
+
+		[Fact]
 		public void MissingMacroListHandlerAnswersOkAndAThrowingHandlerAnswersError()
 		{
 			Assert.Equal(PacketOpcode.OK, Ask(_Client.GetMacroList).Opcode);

@@ -67,8 +67,8 @@ namespace ElveTec.Utility
 		{
 			lock (_Lock)
 			{
-				StreamWriter log = File.AppendText(_LogFile);
 				string LogMsg = string.Format(msg, args);
+				StreamWriter log = File.AppendText(_LogFile);
 				log.WriteLine("{0}: {1}", DateTime.Now, LogMsg);
 				log.Close(); log.Dispose();
 			}

@@ -41,11 +41,22 @@ namespace DMXInterop
 		//^ TCPConnection
 		void _Client_Connected(object sender, EventArgs e)
 		{
-			_Client.WritePacket(_Packet.ToPacket());
+			TCPConnection Connection = (TCPConnection)sender;
+			DMXInteropPacket Response = null;
+			try
+			{
+				Connection.WritePacket(((DMXInteropPacket)Connection.State).ToPacket());
 
-			DMXInteropPacket Response = DMXInteropPacket.FromPacket(_Client.ReadPacket());
-
-			_Client.Close();
+				Response = DMXInteropPacket.FromPacket(Connection.ReadPacket());
+			}
+			catch(Exception E)
+			{
+				Console.WriteLine(E);
+			}
+			finally
+			{
+				Connection.Close();
+			}
 
 			if(Response != null)
 			{
@@ -57,35 +68,35 @@ namespace DMXInterop
 		{
 			_Packet = new DMXPacketMacroRequest();
 
-			_Client.BeginConnect();
+			_Client.BeginConnect(_Packet);
 		}
 
 		public void ActivateMacro(int Macro)
 		{
 			_Packet = new DMXPacketActivateRequest(Macro);
 
-			_Client.BeginConnect();
+			_Client.BeginConnect(_Packet);
 		}
 
 		public void DeactivateMacro(int Macro)
 		{
 			_Packet = new DMXPacketDeactivateRequest(Macro);
 
-			_Client.BeginConnect();
+			_Client.BeginConnect(_Packet);
 		}
 
 		public void AllOff()
 		{
 			_Packet = new DMXPacketAllOffRequest();
 
-			_Client.BeginConnect();
+			_Client.BeginConnect(_Packet);
 		}
 
 		public void Reset()
 		{
 			_Packet = new DMXPacketResetRequest();
 
-			_Client.BeginConnect();
+			_Client.BeginConnect(_Packet);
 		}
 
 		void RaiseResponse(DMXInteropPacket Packet)

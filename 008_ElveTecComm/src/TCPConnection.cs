@@ -33,12 +33,18 @@ namespace ElveTec.Comm
 		}
 
 		/// <summary>
-		/// Connects on a background thread and raises Connected there; a refused connection
-		/// raises nothing.
+		/// The object handed to BeginConnect.
 		/// </summary>
-		public void BeginConnect()
+		public object State { get; private set; }
+
+		/// <summary>
+		/// Connects a new connection to the same place, holding State, on a background thread and
+		/// raises Connected there with it as sender; a refused connection raises nothing.
+		/// </summary>
+		public void BeginConnect(object State)
 		{
-			Thread Thd = new Thread(Connect);
+			TCPConnection Connection = new TCPConnection(_Location, _Port) { State = State, Connected = Connected };
+			Thread Thd = new Thread(Connection.Connect);
 			Thd.IsBackground = true;
 			Thd.Start();
 		}
