@@ -68,14 +68,15 @@ namespace ElveTec.Tests
 		{
 			_Servers.Write(_App + "/a.txt", "hello");
 			_Servers.Write(_App + "/sub/b.txt", "second file");
+			_Servers.Write(_App + "/my sub/c d.txt", "spaced");
 			NetworkCredential Anonymous = new NetworkCredential("anonymous", "test@localhost");
 
 			Manifest Created = Manifest.CreateManifest(_Install, "ftp://localhost/" + _App, Anonymous, null);
 
 			ManifestItem[] Items = Created.Items.OrderBy(i => i.File).ToArray();
-			Assert.Equal(new[] { Path.Combine(_Install, "a.txt"), Path.Combine(_Install, "sub", "b.txt") }, Items.Select(i => i.File));
-			Assert.Equal(new[] { "a.txt", "sub/b.txt" }.Select(n => "http://localhost/" + _App + "/" + n), Items.Select(i => i.Source));
-			Assert.Equal(new[] { 5, 11 }, Items.Select(i => i.FileSize));
+			Assert.Equal(new[] { Path.Combine(_Install, "a.txt"), Path.Combine(_Install, "my sub", "c d.txt"), Path.Combine(_Install, "sub", "b.txt") }, Items.Select(i => i.File));
+			Assert.Equal(new[] { "a.txt", "my sub/c d.txt", "sub/b.txt" }.Select(n => "http://localhost/" + _App + "/" + n), Items.Select(i => i.Source));
+			Assert.Equal(new[] { 5, 6, 11 }, Items.Select(i => i.FileSize));
 			Assert.Equal(Checksum.ComputeChecksum(Path.Combine(_Servers.Folder, _App, "a.txt")), Items[0].Checksum);
 			Assert.InRange(Items[0].Modified, DateTime.Now.AddMinutes(-2), DateTime.Now);
 
@@ -138,6 +139,37 @@ namespace ElveTec.Tests
 			// a full check compares checksums too
 			UpdateUntilDone(Url, true);
 			Assert.Equal("same", File.ReadAllText(Path.Combine(_Install, "same.txt")));
+		}
+
+		[Fact]
+		public void AFailedUpdateShowsItsErrorAndNotDone()
+		{
+			_Servers.Write(_App + ".manifest", string.Join(",", Path.Combine(_Install, "gone.txt"), "http://localhost/" + _App + "/gone.txt", "4", Dates.ConvertToString(DateTime.Now), "ABC"));
+			// a manifest that is not served, then one naming a file that is not
+			foreach(string Url in new[] { "http://localhost/" + _App + "/none.manifest", "http://localhost/" + _App + ".manifest" })
+			{
+				dlgUpdate Dialog = new dlgUpdate("Demo", Url, false);
+				DateTime Closed = DateTime.MaxValue;
+				string Shown = null;
+				Drive(Form =>
+				{
+					if(Form == Dialog)
+						return false;
+					Form.BeginInvoke((Action)Form.Close); // the error's message box
+					Closed = DateTime.Now;
+					return true;
+				}, Form =>
+				{
+					if(DateTime.Now < Closed.AddSeconds(1.5))
+						return false;
+					Shown = Find<Label>(Dialog, "lblCurrent").Text;
+					Find<Button>(Dialog, "cmdCancel").PerformClick();
+					return true;
+				});
+				Dialog.ShowDialog();
+				Assert.NotNull(Shown);
+				Assert.NotEqual("Done", Shown);
+			}
 		}
 
 		[Fact]

@@ -120,7 +120,8 @@ namespace ElveTec.Download {
 			}
 
 			foreach(string Line in Listing) {
-				string[] Components = Line.Split(new char[]{' '}, StringSplitOptions.RemoveEmptyEntries);
+				// The name is the ninth part and may itself hold spaces.
+				string[] Components = Line.Split(new char[]{' '}, 9, StringSplitOptions.RemoveEmptyEntries);
 				if(Components.Length != 9) {
 					Console.WriteLine("Failed to parse FTP LIST Entry: {0}", Line);
 				}
@@ -131,7 +132,7 @@ namespace ElveTec.Download {
 				}
 				else if(Components[0].StartsWith("-", StringComparison.CurrentCultureIgnoreCase)) {
 					ManifestItem Item = new ManifestItem();
-					Item.Source = Direct.AbsoluteUri + '/' + Components[8];
+					Item.Source = Uri.UnescapeDataString(Direct.AbsoluteUri) + '/' + Components[8];
 					Item.FileSize = int.Parse(Components[4]);
 
 					string DateString = string.Join(" ", Components, 5, 3);
@@ -139,6 +140,10 @@ namespace ElveTec.Download {
 						DateString = string.Format("{0} {1} {2} {3}", Components[5], Components[6], DateTime.Now.Year, Components[7]);
 					}
 					Item.Modified = DateTime.Parse(DateString).ToLocalTime();
+					// A time stands for the year only for recent files, so a date still to come is last year's.
+					if(Components[7].Contains(":") && Item.Modified.Date > DateTime.Today) {
+						Item.Modified = Item.Modified.AddYears(-1);
+					}
 
 					Man.Items.Add(Item);
 				}

@@ -150,27 +150,41 @@ namespace ElveTec.Download {
 			_Speed = string.Empty;
 			_SpeedOld = _Speed;
 
-			UpdateCurrentProgress("Done", 1.0f);
-			UpdateTotalProgress("Done", 1.0f);
+			// Not after Cancel or a failed download.
+			if(!_Reset.WaitOne(0)) {
+				UpdateCurrentProgress("Done", 1.0f);
+				UpdateTotalProgress("Done", 1.0f);
+			}
 		}
 
 		private void UpdateThreadEntry() {
 			UpdateCurrentProgress("Preparing for download", 0.0f);
 
-			Uri Man = new Uri(_ManifestFile);
-			HttpWebRequest ManFile = (HttpWebRequest)WebRequest.Create(Man);
-
-			HttpWebResponse ManFileResponse = (HttpWebResponse)ManFile.GetResponse();
-			ManFileResponse.Close();
-
+			Manifest Manifest;
 			string TempFileName = Path.GetTempFileName();
-			if(!DownloadFile(TempFileName, _ManifestFile, (int)ManFileResponse.ContentLength)) {
+			try {
+				Uri Man = new Uri(_ManifestFile);
+				HttpWebRequest ManFile = (HttpWebRequest)WebRequest.Create(Man);
+
+				HttpWebResponse ManFileResponse = (HttpWebResponse)ManFile.GetResponse();
+				int ManFileLength = (int)ManFileResponse.ContentLength;
+				ManFileResponse.Close();
+
+				if(!DownloadFile(TempFileName, _ManifestFile, ManFileLength)) {
+					return;
+				}
+
+				Manifest = Manifest.FromFile(TempFileName);
+			}
+			catch(Exception Ex) {
+				MessageBox.Show(Ex.Message);
+				_Reset.Set();
 				return;
 			}
-
-			Manifest Manifest = Manifest.FromFile(TempFileName);
+			finally {
+				File.Delete(TempFileName);
+			}
 			List<ManifestItem> Needed = new List<ManifestItem>();
-			File.Delete(TempFileName);
 			foreach(ManifestItem Item in Manifest.Items) {
 				bool IsNeeded = false;
 				string FileName = Item.GetLocalFileName(_ProductName);
@@ -247,6 +261,7 @@ namespace ElveTec.Download {
 			}
 			catch(Exception Ex) {
 				MessageBox.Show(Ex.Message);
+				_Reset.Set();
 				return false;
 			}
 		}
