@@ -249,6 +249,12 @@ namespace ElveTec.Tests
 				Browser.Menu("menuDelete", Browser.Node("readme - Copy.txt"));
 				Assert.False(File.Exists(At("readme - Copy.txt")));
 				Assert.Equal(new[] { "deleted readme - Copy.txt" }, Reports);
+
+				// a folder's move is told by its own creation and by each file's
+				Reports.Clear();
+				Browser.Drop(At("Scenes"), Browser.Node("Sounds"), DragDropEffects.Move);
+				Assert.Equal("c", File.ReadAllText(At("Sounds", "Scenes", "evening.txt")));
+				Assert.Contains("moved " + Path.Combine("Scenes", "evening.txt") + " > " + Path.Combine("Sounds", "Scenes", "evening.txt"), Reports);
 			}
 		}
 	}

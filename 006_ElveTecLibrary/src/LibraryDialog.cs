@@ -40,6 +40,13 @@ namespace ElveTec.Library {
             set { _Dialog.Library = value; }
         }
 
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
+                _Dialog.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         public DialogResult ShowOpen() {
             return ShowOpen(null);
         }

@@ -366,6 +366,7 @@ namespace ElveTec.Library
 			}
 			else
 			{
+				_LibraryNode = null;
 				ExpandPath(_Library, Nodes, _ExpandFolders);
 			}
 			
@@ -581,6 +582,11 @@ namespace ElveTec.Library
 			}
 
 			TreeNodeCollection collection = FindParentCollection(PathName);
+			// A folder the tree has not loaded yet shows the item once it is loaded.
+			if (collection == null)
+			{
+				return null;
+			}
 
 			TreeNode item;
 			item = new TreeNode(Path.GetFileName(PathName), 0, 0);
@@ -715,13 +721,13 @@ namespace ElveTec.Library
 
 
 		/// <summary>
-		/// Folders are kept first in name order, then files in name order. Folder nodes are only
-		/// ever inserted with index 0, the closed icon, so the first branch handles them.
+		/// Folders, closed (index 0) or open (index 1), are kept first in name order, then files in
+		/// name order.
 		/// </summary>
 		private void InsertNode(TreeNodeCollection Collection, TreeNode Node)
 		{
 			int insertIndex = 0;
-			if (Node.ImageIndex == 0)
+			if (Node.ImageIndex == 0 || Node.ImageIndex == 1)
 			{
 				for (int i = 0; i <= Collection.Count; i++)
 				{
@@ -909,7 +915,7 @@ namespace ElveTec.Library
 			Directory.CreateDirectory(nname);
 			// Nodes are added directly only where the tree shows them; deeper folders are
 			// otherwise not loaded.
-			if (parentPath == _Library || ExpandFolders)
+			if (parentPath + DirectorySeperator == _Library || ExpandFolders)
 			{
 				Create(nname);
 				SelectItem(nname);

@@ -159,10 +159,9 @@ namespace ElveTec.Library
           _ScheduledOperationDirectoryLookup.Add(Source, Files);
 
           // Files keep their path below the source's parent. Example: source C:\a\b with
-          // destination D:\d maps C:\a\b\x.txt to D:\d\b\x.txt. Replace rewrites every occurrence
-          // of the parent path, not only the leading one.
+          // destination D:\d maps C:\a\b\x.txt to D:\d\b\x.txt.
           foreach (var item in Files)
-            _ScheduledOperationFiles.Add(item, item.Replace(DirectoryName, Destination));
+            _ScheduledOperationFiles.Add(item, Path.Combine(Destination, FileName, item.Substring(Source.Length + 1)));
         }
         else
         {
@@ -266,7 +265,7 @@ namespace ElveTec.Library
 
           foreach (var DirFile in _ScheduledOperationDirectoryLookup[Dir])
           {
-            _Moved.Add(DirFile, _ScheduledOperationFiles[DirFile]);
+            _Moved[DirFile] = _ScheduledOperationFiles[DirFile];
           }
         }
 
@@ -277,7 +276,8 @@ namespace ElveTec.Library
         }
         else if (ActualEvent.ChangeType == WatcherChangeTypes.Created && ScheduledFilesReversed.ContainsKey(ActualEvent.FullPath))
         {
-          _Moved.Add(ScheduledFilesReversed[ActualEvent.FullPath], ActualEvent.FullPath);
+          // The created directory may already have accounted for this file.
+          _Moved[ScheduledFilesReversed[ActualEvent.FullPath]] = ActualEvent.FullPath;
         }
       }
 
