@@ -61,6 +61,14 @@ namespace ElveTec.Tests
 			Organizer.Organize();
 			Assert.Equal(Box.Bottom + Box.Margin.Bottom + Below.Margin.Top, Below.Top);
 
+			// the frame's bottom edge is drawn inside the box
+			using(Bitmap Image = new Bitmap(Box.Width, Box.Height))
+			{
+				Box.DrawToBitmap(Image, new Rectangle(Point.Empty, Box.Size));
+				Color Back = Image.GetPixel(Box.Width / 2, Box.Height / 2);
+				Assert.Contains(Enumerable.Range(Box.Height - 3, 3), y => Image.GetPixel(Box.Width / 2, y) != Back);
+			}
+
 			int Events = 0;
 			Box.Collapsed += (s, e) => Events++;
 			Box.IsCollapsed = true;
@@ -108,6 +116,10 @@ namespace ElveTec.Tests
 			Assert.Equal(new Point(20, 30), Child.Location);
 			Assert.Equal(new Size(100, 45), Child.Size);
 			Assert.Equal(15f, Child.Font.Size, 2);
+
+			// no height, as a collapsed panel: the font keeps its last size
+			Target.Size = new Size(200, 0);
+			Assert.Equal(new Size(50, 0), Child.Size);
 
 			Target.Size = new Size(200, 100);
 			Assert.Equal(new Size(50, 30), Child.Size);
@@ -206,6 +218,8 @@ namespace ElveTec.Tests
 				Assert.InRange(Bounds.X + Bounds.Width / 2, 90f, 110f);
 				Assert.InRange(Bounds.Y + Bounds.Height / 2, 40f, 60f);
 			}
+			// the shared typographic format keeps its own alignment
+			Assert.Equal(StringAlignment.Near, StringFormat.GenericTypographic.Alignment);
 
 			Label Ctrl = new Label();
 			System.Reflection.MethodInfo GetStyle = typeof(Control).GetMethod("GetStyle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);

@@ -60,8 +60,9 @@ namespace ElveTec.WinForm
             {
                 MessageBox.Show(string.Format("Another instance of {0} is already open.", Application.ProductName), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                // Looks up the running instance by a process name equal to the product name.
-                Process[] procs = Process.GetProcessesByName(Application.ProductName);
+                // Looks up the running instance by a process name equal to the product name; the
+                // list holds this process too, so the instance is the other one.
+                Process[] procs = Array.FindAll(Process.GetProcessesByName(Application.ProductName), p => p.Id != Process.GetCurrentProcess().Id);
                 if(procs.Length > 0)
                     SetForegroundWindow(procs[0].MainWindowHandle.ToInt32());
             }

@@ -106,9 +106,9 @@ namespace ElveTec.WinForm
             Graphics g = e.Graphics;
             g.Clear(this.BackColor);
 
-            // The frame is drawn 6 pixels lower so its top edge runs through the middle of the
-            // caption rather than above it.
-            Rectangle largerRectangle = new Rectangle(this.ClientRectangle.X, this.ClientRectangle.Y + 6, this.ClientRectangle.Width, this.ClientRectangle.Height);
+            // The frame is drawn 6 pixels lower, and 6 pixels shorter, so its top edge runs through
+            // the middle of the caption rather than above it and its bottom edge stays in view.
+            Rectangle largerRectangle = new Rectangle(this.ClientRectangle.X, this.ClientRectangle.Y + 6, this.ClientRectangle.Width, this.ClientRectangle.Height - 6);
 
             GroupBoxRenderer.DrawGroupBox(g, largerRectangle, this.Enabled ? GroupBoxState.Normal : GroupBoxState.Disabled);
 

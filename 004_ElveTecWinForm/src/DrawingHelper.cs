@@ -21,8 +21,9 @@ namespace ElveTec.WinForm {
             // Lookup fonts, and dpi information
             float EmSize = (G.DpiY * F.SizeInPoints) / 72;
 
-            // GenericTypographic drops the extra padding, so the path matches the glyphs tightly.
-            StringFormat SF = StringFormat.GenericTypographic;
+            // GenericTypographic drops the extra padding, so the path matches the glyphs tightly; a
+            // copy is changed below, so the shared format keeps its own settings.
+            StringFormat SF = new StringFormat(StringFormat.GenericTypographic);
 
             // Ignore the auto fitting when computing the drawing position
             SF.FormatFlags = StringFormatFlags.NoClip;
@@ -34,6 +35,7 @@ namespace ElveTec.WinForm {
             GraphicsPath GP = new GraphicsPath();
             // Build it
             GP.AddString(S, F.FontFamily, (Int32)F.Style, (Single)((int)EmSize), R, SF);
+            SF.Dispose();
             return GP;
         }
     }

@@ -89,9 +89,11 @@ namespace ElveTec.WinForm {
                 Ctrl.Location = new Point((int)(Data.OrigPoint.X * _DiffWidth),
                                             (int)(Data.OrigPoint.Y * _DiffHeight));
 
-                // Fonts follow the vertical ratio only, so a wider window does not enlarge text.
-                Ctrl.Font = new Font(Data.OrigFont.FontFamily,
-                                     (float)(Data.OrigFont.Size * _DiffHeight), Data.OrigFont.Style);
+                // Fonts follow the vertical ratio only, so a wider window does not enlarge text; with
+                // no height left the font keeps its size, as a font can't be sized 0.
+                if (_DiffHeight > 0)
+                    Ctrl.Font = new Font(Data.OrigFont.FontFamily,
+                                         (float)(Data.OrigFont.Size * _DiffHeight), Data.OrigFont.Style);
             }
             // Process children
             foreach (Control C in Ctrl.Controls) {
