@@ -148,7 +148,6 @@ namespace ElveTec.Library
 
       foreach (var Source in Sources)
       {
-        var DirectoryName = Path.GetDirectoryName(Source);
         var FileName = Path.GetFileName(Source);
         // Add throws if the same source appears twice in Sources.
         _ScheduledOperation.Add(Source, Path.Combine(Destination, FileName));
@@ -158,10 +157,10 @@ namespace ElveTec.Library
           var Files = Directory.GetFiles(Source, "*", SearchOption.AllDirectories);
           _ScheduledOperationDirectoryLookup.Add(Source, Files);
 
-          // Files keep their path below the source's parent. Example: source C:\a\b with
-          // destination D:\d maps C:\a\b\x.txt to D:\d\b\x.txt.
+          // Files keep their path below the source's planned destination. Example: source C:\a\b
+          // with destination D:\d maps C:\a\b\x.txt to D:\d\b\x.txt.
           foreach (var item in Files)
-            _ScheduledOperationFiles.Add(item, Path.Combine(Destination, FileName, item.Substring(Source.Length + 1)));
+            _ScheduledOperationFiles.Add(item, Path.Combine(_ScheduledOperation[Source], item.Substring(Source.Length + 1)));
         }
         else
         {
