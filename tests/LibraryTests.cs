@@ -250,7 +250,9 @@ namespace ElveTec.Tests
 				Assert.False(File.Exists(At("readme - Copy.txt")));
 				Assert.Equal(new[] { "deleted readme - Copy.txt" }, Reports);
 
-				// a folder's move is told by its own creation and by each file's
+				// a folder's move is told by its own creation and by each file's (dropped once the
+				// tree has followed the delete, so the drop point is where Sounds is drawn)
+				Assert.True(Until(() => Browser.Node("readme - Copy.txt") == null));
 				Reports.Clear();
 				Browser.Drop(At("Scenes"), Browser.Node("Sounds"), DragDropEffects.Move);
 				Assert.Equal("c", File.ReadAllText(At("Sounds", "Scenes", "evening.txt")));
