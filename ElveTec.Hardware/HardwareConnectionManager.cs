@@ -227,11 +227,11 @@ namespace ElveTec.Hardware
                 if (!String.IsNullOrEmpty (data) && data.StartsWith (VCPHardwareIDACK))
                 {
                     // The expected reply has exactly three '|'-separated fields: the ack, a name
-                    // that must equal a bound object's Name, and a parseable data rate. For
-                    // example, "CES|X|9600" gives name "X" and rate 9600.
+                    // that must equal a bound object's Name, and a parseable version. For
+                    // example, "CES|X|1.1" gives name "X" and version 1.1.
                     string[] IDTokens = data.Split (VCPHardwareIDToken);
-                    double DataRate = 0;
-                    if (IDTokens.Length == 3 && double.TryParse (IDTokens[2], out DataRate))
+                    double Version = 0;
+                    if (IDTokens.Length == 3 && double.TryParse (IDTokens[2], out Version))
                     {
                         //Get current instance of requested hardware type
                         foreach (VCPHardwareObject hw in _VCPBindList)
@@ -245,7 +245,7 @@ namespace ElveTec.Hardware
 
                         // On success the open SerialPort passes to the bound object and is not
                         // closed here.
-                        if (HW != null && HW.TryBind (SP, DataRate))
+                        if (HW != null && HW.TryBind (SP, Version))
                         {
                             _VCPBindList.Remove (HW);
                             return true;
