@@ -302,13 +302,12 @@ namespace ElveTec.Serialization
                     // primary one.
                     if (_BaseName.Names.Contains(_Doc.DocumentElement.Name))
                     {
-                        Type T = Instance.GetType();
                         // Fields are read into a fresh object and then copied onto Instance, so
                         // the caller's reference stays valid and fields without CESSName keep
                         // their values.
-                        object NewObject = DeserializeClass(Instance, _Doc.DocumentElement, T);
+                        object NewObject = DeserializeClass(Instance, _Doc.DocumentElement, _Type);
 
-                        FieldInfo[] Fields = T.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        FieldInfo[] Fields = _Type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
                         foreach (FieldInfo FI in Fields)
                         {
@@ -481,8 +480,7 @@ namespace ElveTec.Serialization
                 throw new CESSException(String.Format("{0} must be marked with the CESSArraySize attribute.", Field.Name));
             }
 
-            Type _Type = FieldType;
-            Array _Array = (Array)Activator.CreateInstance(_Type, _Size);
+            Array _Array = (Array)Activator.CreateInstance(FieldType, _Size);
             int _Index;
             bool _IsSerializable = IsSerializable(_TypeBase);
             bool _IsProgress = IsProgress(Field);
