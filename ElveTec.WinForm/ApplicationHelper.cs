@@ -36,10 +36,10 @@ namespace ElveTec.WinForm
             string mutexName = string.Format("{0} Instance Mutex", Application.ProductName);
             // Named mutex shared across processes; the first instance to acquire it runs the form,
             // any later one only reports and exits.
-            Mutex mySigMutex = new Mutex(false, mutexName);
+            Mutex instanceMutex = new Mutex(false, mutexName);
 
             // Waits at most 10 ms, so a second instance does not block.
-            if (mySigMutex.WaitOne(10, false))
+            if (instanceMutex.WaitOne(10, false))
             {
                 Logger.LogFile = Path.Combine(Application.StartupPath, "LogFile.log");
 
@@ -53,7 +53,7 @@ namespace ElveTec.WinForm
                 finally
                 {
                     // Released in finally so the name is free again even when Run throws.
-                    mySigMutex.ReleaseMutex();
+                    instanceMutex.ReleaseMutex();
                 }
             }
             else

@@ -108,15 +108,15 @@ namespace ElveTec.WinForm
 
             // The frame is drawn 6 pixels lower, and 6 pixels shorter, so its top edge runs through
             // the middle of the caption rather than above it and its bottom edge stays in view.
-            Rectangle largerRectangle = new Rectangle(this.ClientRectangle.X, this.ClientRectangle.Y + 6, this.ClientRectangle.Width, this.ClientRectangle.Height - 6);
+            Rectangle frameRectangle = new Rectangle(this.ClientRectangle.X, this.ClientRectangle.Y + 6, this.ClientRectangle.Width, this.ClientRectangle.Height - 6);
 
-            GroupBoxRenderer.DrawGroupBox(g, largerRectangle, this.Enabled ? GroupBoxState.Normal : GroupBoxState.Disabled);
+            GroupBoxRenderer.DrawGroupBox(g, frameRectangle, this.Enabled ? GroupBoxState.Normal : GroupBoxState.Disabled);
 
             if (!string.IsNullOrEmpty(this.Text))
             {
                 // Caption starts after the toggle icon: 5 + 11 + 10 = 26 pixels from the left edge
                 // for the default rectangle.
-                int startPoint = largerRectangle.X + _ToggleButton.Width + 10;
+                int startPoint = frameRectangle.X + _ToggleButton.Width + 10;
                 int textWidth = (int)g.MeasureString(this.Text, this.Font).Width;
                 int endPoint = startPoint + textWidth + 4;
 
@@ -124,7 +124,7 @@ namespace ElveTec.WinForm
                 // 4 pixels wider than the measured text.
                 using (Pen p = new Pen(this.BackColor, 3))
                 {
-                    g.DrawLine(p, startPoint, largerRectangle.Y, endPoint, largerRectangle.Y);
+                    g.DrawLine(p, startPoint, frameRectangle.Y, endPoint, frameRectangle.Y);
                 }
 
                 using (Brush b = new SolidBrush(this.ForeColor))

@@ -34,7 +34,7 @@ namespace ElveTec.WinForm {
 
             GraphicsPath GP = new GraphicsPath();
             // Build it
-            GP.AddString(S, F.FontFamily, (Int32)F.Style, (Single)((int)EmSize), R, SF);
+            GP.AddString(S, F.FontFamily, (Int32)F.Style, (int)EmSize, R, SF);
             SF.Dispose();
             return GP;
         }

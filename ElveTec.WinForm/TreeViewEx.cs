@@ -98,15 +98,14 @@ namespace ElveTec.WinForm {
                     _CancelSelect = true; // Cancel Select events from now till end of user click
                     base.WndProc(ref m); // don't trash the rest of the focus events
                     break;
-                case 0x0204: // Appliaction were notified right mouse button down
+                case WM_RBUTTONDOWN: // Appliaction were notified right mouse button down
                     // Focus first so the focus message's cancel is spent before our own selection
                     // is made.
                     Focus(); // Set Focus
-                    var E = GetArgs(m.LParam.ToInt32());
                     // Not passing the message to the base stops the native right-click handling.
-                    OnMouseDown(E);
+                    OnMouseDown(GetArgs(m.LParam.ToInt32()));
                     break; // eat up message so the treeview doesn't go nuts and select control
-                case 0x0205: // Notified right mouse up
+                case WM_RBUTTONUP: // Notified right mouse up
                     OnMouseUp(GetArgs(m.LParam.ToInt32()));
                     break; // don't let the treeview see this message or it'll go nuts and select control
                 // Pass along the other messages
