@@ -23,10 +23,10 @@ namespace ElveTec.Download {
 
 		public string GetLocalFileName(string ProductName) {
 			return _File
-				.Replace("%PRODUCT%", ProductName)
-				.Replace("%DESKTOP%", Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory))
-				.Replace("%MYDOCS%", Environment.GetFolderPath(Environment.SpecialFolder.Personal))
-				.Replace("%APPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+				.Replace(Manifest.Product, ProductName)
+				.Replace(Manifest.Desktop, Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory))
+				.Replace(Manifest.MyDocuments, Environment.GetFolderPath(Environment.SpecialFolder.Personal))
+				.Replace(Manifest.AppData, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
 		}
 	}
 	public sealed class Manifest {
@@ -104,12 +104,12 @@ namespace ElveTec.Download {
 			return Result;
 		}
 
-		private static void ProcessDirectory(Manifest Man, Uri Direct, NetworkCredential Credentials) {
-			FtpWebRequest ListRequest = (FtpWebRequest)WebRequest.Create(Direct);
+		private static void ProcessDirectory(Manifest Man, Uri DirectoryUri, NetworkCredential Credentials) {
+			FtpWebRequest ListRequest = (FtpWebRequest)WebRequest.Create(DirectoryUri);
 			ListRequest.Credentials = Credentials;
 			ListRequest.Method = "LIST";
 
-			Console.WriteLine("Processing: {0}", Direct);
+			Console.WriteLine("Processing: {0}", DirectoryUri);
 			List<string> Listing = new List<string>();
 			using(FtpWebResponse FtpResponse = (FtpWebResponse)ListRequest.GetResponse()) {
 				using(StreamReader Reader = new StreamReader(FtpResponse.GetResponseStream())) {
@@ -127,12 +127,12 @@ namespace ElveTec.Download {
 				}
 				else if(Components[0].StartsWith("d", StringComparison.CurrentCultureIgnoreCase)) {
 					if(Components[8] != "." && Components[8] != "..") {
-						ProcessDirectory(Man, new Uri(Direct.AbsoluteUri + '/' + Components[8]), Credentials);
+						ProcessDirectory(Man, new Uri(DirectoryUri.AbsoluteUri + '/' + Components[8]), Credentials);
 					}
 				}
 				else if(Components[0].StartsWith("-", StringComparison.CurrentCultureIgnoreCase)) {
 					ManifestItem Item = new ManifestItem();
-					Item.Source = Uri.UnescapeDataString(Direct.AbsoluteUri) + '/' + Components[8];
+					Item.Source = Uri.UnescapeDataString(DirectoryUri.AbsoluteUri) + '/' + Components[8];
 					Item.FileSize = int.Parse(Components[4]);
 
 					string DateString = string.Join(" ", Components, 5, 3);
@@ -152,8 +152,7 @@ namespace ElveTec.Download {
 
 		private static void ComputeChecksum(ManifestItem Item) {
 			using(WebClient client = new WebClient()) {
-				Uri F = new Uri(Item.Source);
-				using(Stream R = client.OpenRead(F)) {
+				using(Stream R = client.OpenRead(new Uri(Item.Source))) {
 					using(MemoryStream W = new MemoryStream(Item.FileSize)) {
 						int BytesRead = 0;
 						int BytesTotal = 0;

@@ -163,8 +163,7 @@ namespace ElveTec.Download {
 			Manifest Manifest;
 			string TempFileName = Path.GetTempFileName();
 			try {
-				Uri Man = new Uri(_ManifestFile);
-				HttpWebRequest ManFile = (HttpWebRequest)WebRequest.Create(Man);
+				HttpWebRequest ManFile = (HttpWebRequest)WebRequest.Create(new Uri(_ManifestFile));
 
 				HttpWebResponse ManFileResponse = (HttpWebResponse)ManFile.GetResponse();
 				int ManFileLength = (int)ManFileResponse.ContentLength;
@@ -214,7 +213,6 @@ namespace ElveTec.Download {
 			_AllFilesRead = 0;
 			foreach(ManifestItem Item in Needed) {
 				string LocalFileName = Item.GetLocalFileName(_ProductName);
-				Path.GetFileName(LocalFileName);
 				if(!DownloadFile(LocalFileName, Item.Source, Item.FileSize)) {
 					return;
 				}
@@ -235,8 +233,7 @@ namespace ElveTec.Download {
 				}
 
 				using (WebClient client = new WebClient()) {
-					Uri F = new Uri(RemoteFileName);
-					using(Stream R = client.OpenRead(F)) {
+					using(Stream R = client.OpenRead(new Uri(RemoteFileName))) {
 						using(Stream W = File.Create(LocalFileName)) {
 							int BytesRead = 0;
 							int BytesTotal = 0;
@@ -248,10 +245,10 @@ namespace ElveTec.Download {
 								}
 								W.Write(Buffer, 0, BytesRead);
 								BytesTotal += BytesRead;
-								UpdateCurrentProgress(string.Format("Downloading {0}: {1} / {2}", RemoteFile, SizeToString(BytesTotal), SizeToString(Size)), (float)BytesTotal / (float)Size);
+								UpdateCurrentProgress(string.Format("Downloading {0}: {1} / {2}", RemoteFile, SizeToString(BytesTotal), SizeToString(Size)), (float)BytesTotal / Size);
 								if(_AllFilesTotal > 0) {
 									_AllFilesRead += BytesRead;
-									UpdateTotalProgress(string.Format("Total: {0} / {1}", SizeToString(_AllFilesRead), SizeToString(_AllFilesTotal)), (float)_AllFilesRead / (float)_AllFilesTotal);
+									UpdateTotalProgress(string.Format("Total: {0} / {1}", SizeToString(_AllFilesRead), SizeToString(_AllFilesTotal)), (float)_AllFilesRead / _AllFilesTotal);
 								}
 							}
 						}
