@@ -350,12 +350,6 @@ namespace ElveTec.Library
 				return;
 			}
 
-			if (string.IsNullOrEmpty(_Library) ||
-				!System.IO.Directory.Exists(_Library))
-			{
-				return;
-			}
-
 			if (_ShowLibraryNode)
 			{
 				_LibraryNode = new TreeNode("Library", 1, 1);
@@ -588,8 +582,7 @@ namespace ElveTec.Library
 				return null;
 			}
 
-			TreeNode item;
-			item = new TreeNode(Path.GetFileName(PathName), 0, 0);
+			TreeNode item = new TreeNode(Path.GetFileName(PathName), 0, 0);
 			item.Tag = PathName;
 
 			if (System.IO.File.Exists(PathName))
@@ -906,21 +899,21 @@ namespace ElveTec.Library
 			{
 				parentPath = Path.GetDirectoryName(parentPath);
 			}
-			string nname = Path.Combine(parentPath, "New Folder");
+			string newFolder = Path.Combine(parentPath, "New Folder");
 			// Each clash appends another "(1)", giving "New Folder(1)", then "New Folder(1)(1)".
-			while (Directory.Exists(nname))
+			while (Directory.Exists(newFolder))
 			{
-				nname += "(1)";
+				newFolder += "(1)";
 			}
-			Directory.CreateDirectory(nname);
+			Directory.CreateDirectory(newFolder);
 			// Nodes are added directly only where the tree shows them; deeper folders are
 			// otherwise not loaded.
 			if (parentPath + DirectorySeperator == _Library || ExpandFolders)
 			{
-				Create(nname);
-				SelectItem(nname);
+				Create(newFolder);
+				SelectItem(newFolder);
 			}
-			RaiseDirectorySelected(nname);
+			RaiseDirectorySelected(newFolder);
 		}
 
 		private void menuProperties_Click(object sender, EventArgs e)
@@ -1008,24 +1001,24 @@ namespace ElveTec.Library
 
 				Point p = PointToClient(new Point(e.X, e.Y));
 				TreeNode node = GetNodeAt(p);
-				string hreceiver = AbsolutePathFromNode(node);
+				string receiver = AbsolutePathFromNode(node);
 				if ((node != null) && (node.ImageIndex > 1)) // file
 				{
-					hreceiver = Path.GetDirectoryName(hreceiver);
+					receiver = Path.GetDirectoryName(receiver);
 				}
-				string[] hsources = (string[])e.Data.GetData(DataFormats.FileDrop);
+				string[] sources = (string[])e.Data.GetData(DataFormats.FileDrop);
 
 				if (e.Effect == DragDropEffects.Move)
 				{
 					// A move across drive roots is carried out as a copy, as the shell does,
 					// leaving the sources in place.
-					if (Path.GetPathRoot(hsources[0]) != Path.GetPathRoot(hreceiver))
+					if (Path.GetPathRoot(sources[0]) != Path.GetPathRoot(receiver))
 					{
-						ShellCopy(hsources, hreceiver);
+						ShellCopy(sources, receiver);
 					}
 					else
 					{
-						ShellMove(hsources, hreceiver);
+						ShellMove(sources, receiver);
 					}
 				}
 
@@ -1057,12 +1050,12 @@ namespace ElveTec.Library
 			DragEventArgs de = (DragEventArgs)contextMenuStripDragDrop.Tag;
 			Point p = PointToClient(new Point(de.X, de.Y));
 			TreeNode node = GetNodeAt(p);
-			string hreceiver = AbsolutePathFromNode(node);
-			string[] hsources = (string[])de.Data.GetData(DataFormats.FileDrop);
+			string receiver = AbsolutePathFromNode(node);
+			string[] sources = (string[])de.Data.GetData(DataFormats.FileDrop);
 
 			// The default shown in bold is move on the same drive root and copy across roots,
 			// matching the left-drag rule in OnDragDrop.
-			if (Path.GetPathRoot(hsources[0]) == Path.GetPathRoot(hreceiver))
+			if (Path.GetPathRoot(sources[0]) == Path.GetPathRoot(receiver))
 			{
 				menuDragDropMove.Font = new Font(menuDragDropMove.Font, FontStyle.Bold);
 				menuDragDropCopy.Font = new Font(menuDragDropCopy.Font, FontStyle.Regular);
@@ -1087,14 +1080,14 @@ namespace ElveTec.Library
 			DragEventArgs de = (DragEventArgs)contextMenuStripDragDrop.Tag;
 			Point p = PointToClient(new Point(de.X, de.Y));
 			TreeNode node = GetNodeAt(p);
-			string hreceiver = AbsolutePathFromNode(node);
+			string receiver = AbsolutePathFromNode(node);
 			if ((node != null) && (node.ImageIndex > 1)) // file
 			{
-				hreceiver = Path.GetDirectoryName(hreceiver);
+				receiver = Path.GetDirectoryName(receiver);
 			}
-			string[] hsources = (string[])de.Data.GetData(DataFormats.FileDrop);
+			string[] sources = (string[])de.Data.GetData(DataFormats.FileDrop);
 
-			ShellCopy(hsources, hreceiver);
+			ShellCopy(sources, receiver);
 
 			SelectedNode = node;
 			_DragDrop = false;
@@ -1105,14 +1098,14 @@ namespace ElveTec.Library
 			DragEventArgs de = (DragEventArgs)contextMenuStripDragDrop.Tag;
 			Point p = PointToClient(new Point(de.X, de.Y));
 			TreeNode node = GetNodeAt(p);
-			string hreceiver = AbsolutePathFromNode(node);
+			string receiver = AbsolutePathFromNode(node);
 			if ((node != null) && (node.ImageIndex > 1)) // file
 			{
-				hreceiver = Path.GetDirectoryName(hreceiver);
+				receiver = Path.GetDirectoryName(receiver);
 			}
-			string[] hsources = (string[])de.Data.GetData(DataFormats.FileDrop);
+			string[] sources = (string[])de.Data.GetData(DataFormats.FileDrop);
 
-			ShellMove(hsources, hreceiver);
+			ShellMove(sources, receiver);
 
 			SelectedNode = node;
 			_DragDrop = false;

@@ -183,9 +183,6 @@ namespace ElveTec.Library
       _ScheduledOperation = new Dictionary<string, string>();
       _ScheduledOperationFiles = new Dictionary<string, string>();
       _ScheduledOperationDirectoryLookup = new Dictionary<string, IEnumerable<string>>();
-
-      _ActualRename = new List<RenamedEventArgs>();
-      _ActualCreateDelete = new List<FileSystemEventArgs>();
     }
 
     #endregion
@@ -204,8 +201,8 @@ namespace ElveTec.Library
           {
             if (_ScheduledOperationDirectoryLookup.ContainsKey(item.OldFullPath))
             {
-              foreach (var Directory in _ScheduledOperationDirectoryLookup[item.OldFullPath])
-                _Moved.Add(Directory, _ScheduledOperationFiles[Directory]);
+              foreach (var DirFile in _ScheduledOperationDirectoryLookup[item.OldFullPath])
+                _Moved.Add(DirFile, _ScheduledOperationFiles[DirFile]);
             }
             else
               _Moved.Add(item.OldFullPath, item.FullPath);
