@@ -19,7 +19,6 @@ namespace DMXInterop
 		public event EventHandler<ClientResponseEventArgs> Response;
 
 		TCPConnection	_Client;
-		DMXInteropPacket	_Packet;
 
 		public Client()
 		{
@@ -42,12 +41,12 @@ namespace DMXInterop
 		void _Client_Connected(object sender, EventArgs e)
 		{
 			TCPConnection Connection = (TCPConnection)sender;
-			DMXInteropPacket Response = null;
+			DMXInteropPacket ResponsePacket = null;
 			try
 			{
 				Connection.WritePacket(((DMXInteropPacket)Connection.State).ToPacket());
 
-				Response = DMXInteropPacket.FromPacket(Connection.ReadPacket());
+				ResponsePacket = DMXInteropPacket.FromPacket(Connection.ReadPacket());
 			}
 			catch(Exception E)
 			{
@@ -58,45 +57,35 @@ namespace DMXInterop
 				Connection.Close();
 			}
 
-			if(Response != null)
+			if(ResponsePacket != null)
 			{
-				RaiseResponse(Response);
+				RaiseResponse(ResponsePacket);
 			}
 		}
 
 		public void GetMacroList()
 		{
-			_Packet = new DMXPacketMacroRequest();
-
-			_Client.BeginConnect(_Packet);
+			_Client.BeginConnect(new DMXPacketMacroRequest());
 		}
 
 		public void ActivateMacro(int Macro)
 		{
-			_Packet = new DMXPacketActivateRequest(Macro);
-
-			_Client.BeginConnect(_Packet);
+			_Client.BeginConnect(new DMXPacketActivateRequest(Macro));
 		}
 
 		public void DeactivateMacro(int Macro)
 		{
-			_Packet = new DMXPacketDeactivateRequest(Macro);
-
-			_Client.BeginConnect(_Packet);
+			_Client.BeginConnect(new DMXPacketDeactivateRequest(Macro));
 		}
 
 		public void AllOff()
 		{
-			_Packet = new DMXPacketAllOffRequest();
-
-			_Client.BeginConnect(_Packet);
+			_Client.BeginConnect(new DMXPacketAllOffRequest());
 		}
 
 		public void Reset()
 		{
-			_Packet = new DMXPacketResetRequest();
-
-			_Client.BeginConnect(_Packet);
+			_Client.BeginConnect(new DMXPacketResetRequest());
 		}
 
 		void RaiseResponse(DMXInteropPacket Packet)
