@@ -41,7 +41,7 @@ namespace ElveTec.WinForm
             // Waits at most 10 ms, so a second instance does not block.
             if (instanceMutex.WaitOne(10, false))
             {
-                Logger.LogFile = Path.Combine(Application.StartupPath, "LogFile.log");
+                Logger.LogFile = Path.Combine(Application.StartupPath, Logger.LogFileName);
 
                 try
                 {
