@@ -114,12 +114,12 @@ namespace ElveTec.Hardware {
 				RaiseDataReceived(0, bt);
 		}
 		private void DecodeDataVer10() {
-			int Ptr = 0;
+			int Waited = 0;
 			// Waits up to about 400 ms for a full three-byte frame; a short frame disposes the
 			// device.
-			while(_Port.BytesToRead < 3 && Ptr < 400) {
+			while(_Port.BytesToRead < 3 && Waited < 400) {
 				Thread.Sleep(1);
-				Ptr++;
+				Waited++;
 			}
 			if(_Port.BytesToRead < 3) {
 				DisposeOnError();
